@@ -11,19 +11,17 @@ namespace AlgoApi {
         private bool _powered;
         private bool _writeEnabled;
         private spiApiResponse _last;
+        private byte _status;
 
         public Eeprom25Socket(byte[] memory, byte[] signature, byte status) {
             this.Memory = memory;
             this._signature = signature;
-            this.Status = status;
-            this.Image = Enumerable.Repeat((byte)0xFF, memory.Length).ToArray();
+            this._status = status;
             }
 
         public byte[] Memory { get; }
-        public byte Status { get; private set; }
-
         /// <summary>
-        /// the programmer's buffer that programming and verify take their data from
+        /// the programmer's buffer, loaded by the host, that programming and verify take their data from
         /// </summary>
         public byte[] Image { get; set; }
 
@@ -51,7 +49,7 @@ namespace AlgoApi {
                         data = this._signature;
                         break;
                     case 0x05:
-                        data = new[] { this.Status };
+                        data = new[] { this._status };
                         break;
                     case 0x06:
                         this._writeEnabled = true;
@@ -64,7 +62,7 @@ namespace AlgoApi {
                             }
                         this._writeEnabled = false;
                         if (command[0] == 0x01)
-                            this.Status = command[1];
+                            this._status = command[1];
                         else
                             Array.Fill(this.Memory, (byte)0xFF);
                         break;
@@ -131,7 +129,7 @@ namespace AlgoApi {
             }
 
         private spiApiResponse Response(string error) {
-            return new spiApiResponse { Fail = error != null, ResponseString = error ?? "OK", ResponseValue = this.Status };
+            return new spiApiResponse { Fail = error != null, ResponseString = error ?? "OK", ResponseValue = this._status };
             }
         }
     }

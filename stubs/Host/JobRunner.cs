@@ -144,9 +144,9 @@ namespace Host {
                         break;
                     case DriverOperationType.BlankCheckRegion:
                         byte[] data = new byte[this._readData.Length];
-                        if (this.RunRegionOperation(region, "Read", data) && data.Any(b => b != region.BlankValue))
-                            throw new ViperException(AlgoFoundation.ErrorCodes.MeasurementError,
-                                                     $"{region.Name} is not blank at 0x{Array.FindIndex(data, b => b != region.BlankValue):X}");
+                        int used = this.RunRegionOperation(region, "Read", data) ? Array.FindIndex(data, b => b != region.BlankValue) : -1;
+                        if (used >= 0)
+                            throw new ViperException(AlgoFoundation.ErrorCodes.MeasurementError, $"{region.Name} is not blank at 0x{used:X}");
                         break;
                     case DriverOperationType.MacroOperation:
                         foreach (IOperation operation in region.Operations)
