@@ -152,7 +152,7 @@ namespace AlgoMtc25
         Parameters.JobOperation = jopAccordingToBceCheckbox;
 
         // The status register is cleared only in AutoDetect mode; the AlwaysErase path goes
-        // straight to verify.
+        // straight to program and verify.
         if (Parameters.JobOperation == JobOperation.AutoDetect)
         {
           operations.Enqueue(new DriverOperation(DriverOperationType.RunOnce, PreRegionOperations[0]));
@@ -168,6 +168,7 @@ namespace AlgoMtc25
               operations.Enqueue(new DriverOperation(DriverOperationType.VerifyRegion, null, enabledRegions));
               break;
             case (int)JobProcess.AlwaysErase:
+              operations.Enqueue(new DriverOperation(DriverOperationType.ProgramWholeRegion, null, enabledRegions));
               operations.Enqueue(new DriverOperation(DriverOperationType.VerifyRegion, null, enabledRegions));
               break;
           }

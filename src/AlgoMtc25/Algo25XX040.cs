@@ -286,7 +286,7 @@ namespace AlgoMtc25 {
             /// By this time, all the operations are performed in one fashion or another, so do the 
             /// required Post-Region operations based only on the job type
             //////
-            opQueue.Enqueue(new DriverOperation(DriverOperationType.PreRegOperation, this.PostRegionOperations[0], null));
+            opQueue.Enqueue(new DriverOperation(DriverOperationType.RunOnce, this.PostRegionOperations[0], null));
 
             return opQueue;
             }

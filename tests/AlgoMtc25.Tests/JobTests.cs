@@ -66,10 +66,11 @@ namespace AlgoMtc25.Tests {
         [Fact]
         public void ProgramAndReadBothHalvesOfAT25040B() {
             byte[] image = this.Write("img.bin", 512, 3);
-            this.Run(0, "Algo25XX040 Normal --image @img.bin --socket @p.bin");
+            string output = this.Run(0, "Algo25XX040 Normal --image @img.bin --socket @p.bin");
+            Assert.Contains("RunOnce: Status Register", output);
             Assert.Equal(image, this.Read("p.bin"));
 
-            string output = this.Run(0, "Algo25XX040 MemoryRegionHandling --disable Program,Verify --read @out.bin --socket @p.bin");
+            output = this.Run(0, "Algo25XX040 MemoryRegionHandling --disable Program,Verify --read @out.bin --socket @p.bin");
             Assert.Contains("Read 0x100, 0x100 bytes", output);
             Assert.Equal(image, this.Read("out.bin"));
             }
@@ -80,6 +81,9 @@ namespace AlgoMtc25.Tests {
             this.Run(0, "Algo25 DifferentialFlow --image @img.bin --socket @part.bin");
             this.Run(0, "Algo25 ReadOperation --read @out.bin --socket @part.bin");
             Assert.Equal(image, this.Read("out.bin"));
+
+            this.Run(0, "Algo25 DifferentialFlow --process AlwaysErase --image @img.bin --socket @erased.bin");
+            Assert.Equal(image, this.Read("erased.bin"));
             }
 
         [Fact]
@@ -96,7 +100,7 @@ namespace AlgoMtc25.Tests {
 
         [Theory]
         [InlineData("Algo25XX512 DifferentialFlow --image @img.bin --id 2A", "FAILED DeviceIdError")]
-        [InlineData("Algo25 DifferentialFlow --process AlwaysErase --status 0C", "FAILED MeasurementError: Status Register Error")]
+        [InlineData("Algo25 ReadOperation --status 0C", "FAILED MeasurementError: Status Register Error")]
         [InlineData("Algo25XX512 DifferentialFlow --disable Program --image @img.bin --id 29", "FAILED MeasurementError: Flash Verify: 0 - mismatch at 0x0")]
         public void FailedJobReportsItsErrorAndLeavesTheBlankPart(string command, string failure) {
             this.Write("img.bin", 100, 7);
