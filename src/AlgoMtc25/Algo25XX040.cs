@@ -159,15 +159,15 @@ namespace AlgoMtc25 {
 
             // The most important memory space is the user space
             // the formal region constructor declares a value for MMax
-            // MSubRangeSize is described as non-essential and set here
-            System.Collections.Generic.IDictionary<string, string> rf = new Dictionary<string, string>();
+            // MaxSubRangeSize is described as non-essential and set here
+            System.Collections.Generic.IDictionary<string, string> regionFeatures = new Dictionary<string, string>();
             // A sub-range of 256 bytes is one half of the 512-byte array, so no sub-range crosses
             // the upper address bit boundary.
-            rf.Add("MaxSubRangeSize", "256");
+            regionFeatures.Add("MaxSubRangeSize", "256");
             this.Flash = new Algo25XX040FlashOperation(
                                    "Flash",
                                    this.NumUserPages,
-                                   rf,
+                                   regionFeatures,
                                    this.FpgaApi,
                                    this.Parameters,
                                    readCommand,

@@ -104,8 +104,8 @@ namespace AlgoMtc25
         StatusRegisterMask = StatusRegisterMask,
       };
 
-      IDictionary<string, string> flashRegisterMap = new Dictionary<string, string>();
-      Flash = new FlashOperation("Flash", NumUserPages, flashRegisterMap, FpgaApi, Parameters, serialReadParameters, programParameters);
+      IDictionary<string, string> regionFeatures = new Dictionary<string, string>();
+      Flash = new FlashOperation("Flash", NumUserPages, regionFeatures, FpgaApi, Parameters, serialReadParameters, programParameters);
       MemoryRegions.Add(Flash);
 
       PowerUp = new PowerUpOperation(FpgaApi, Parameters);
