@@ -145,11 +145,11 @@ namespace AlgoMtc25
     {
       var operations = new Queue<DriverOperation>();
       var jobProcess = Convert.ToInt32(JobProcessEnum);
-      var jopAccordingToBceCheckbox = jobProcess == (int)JobProcess.AutomaticallyCheckBlank ? JobOperation.AutoDetect : JobOperation.EraseAndProgram;
+      var jobOperationAccordingToBceCheckbox = jobProcess == (int)JobProcess.AutomaticallyCheckBlank ? JobOperation.AutoDetect : JobOperation.EraseAndProgram;
 
       if (type == ExecutionFlowType.DifferentialFlow)
       {
-        Parameters.JobOperation = jopAccordingToBceCheckbox;
+        Parameters.JobOperation = jobOperationAccordingToBceCheckbox;
 
         // The status register is cleared only in AutoDetect mode; the AlwaysErase path goes
         // straight to program and verify.

@@ -138,13 +138,13 @@ namespace AlgoMtc25
       var jobProcess = Convert.ToInt32(JobProcessEnum);
       // Only "automatically check blank" maps to AutoDetect; every other job process value maps to
       // EraseAndProgram.
-      var jopAccordingToBceCheckbox = jobProcess == (int)JobProcess.AutomaticallyCheckBlank ? JobOperation.AutoDetect : JobOperation.EraseAndProgram;
+      var jobOperationAccordingToBceCheckbox = jobProcess == (int)JobProcess.AutomaticallyCheckBlank ? JobOperation.AutoDetect : JobOperation.EraseAndProgram;
 
       if (type == ExecutionFlowType.DifferentialFlow)
       {
         // Set before enqueueing so the shared settings carry the job mode when the queued
         // operations run.
-        Parameters.JobOperation = jopAccordingToBceCheckbox;
+        Parameters.JobOperation = jobOperationAccordingToBceCheckbox;
 
         if (PreRegionOperations[0].Enabled)
         {
@@ -155,15 +155,15 @@ namespace AlgoMtc25
         {
           operations.Enqueue(new DriverOperation(DriverOperationType.RunOnce, PreRegionOperations[1]));
         }
-        var jopAccordingToBceDropdown = Convert.ToInt32(JobBceProcessEnum);
+        var jobBceProcess = Convert.ToInt32(JobBceProcessEnum);
 
         // The dropdown adds steps in fixed order: blank check, then erase, then program.
         // BlankCheckEraseAndProgram adds all three.
-        if (jopAccordingToBceDropdown == (int)JobBceProcess.BlankCheckEraseAndProgram)
+        if (jobBceProcess == (int)JobBceProcess.BlankCheckEraseAndProgram)
           operations.Enqueue(new DriverOperation(DriverOperationType.BlankCheckRegion, null, enabledRegions));
-        if (jopAccordingToBceDropdown == (int)JobBceProcess.Erase || jopAccordingToBceDropdown == (int)JobBceProcess.BlankCheckEraseAndProgram || jopAccordingToBceDropdown == (int)JobBceProcess.EraseAndProgram)
+        if (jobBceProcess == (int)JobBceProcess.Erase || jobBceProcess == (int)JobBceProcess.BlankCheckEraseAndProgram || jobBceProcess == (int)JobBceProcess.EraseAndProgram)
           operations.Enqueue(new DriverOperation(DriverOperationType.RunEraseOperation, EraseOperation));
-        if (jopAccordingToBceDropdown == (int)JobBceProcess.Program || jopAccordingToBceDropdown == (int)JobBceProcess.BlankCheckEraseAndProgram || jopAccordingToBceDropdown == (int)JobBceProcess.EraseAndProgram)
+        if (jobBceProcess == (int)JobBceProcess.Program || jobBceProcess == (int)JobBceProcess.BlankCheckEraseAndProgram || jobBceProcess == (int)JobBceProcess.EraseAndProgram)
           operations.Enqueue(new DriverOperation(DriverOperationType.ProgramWholeRegion, null, enabledRegions));
 
         // Region 0 is the only region added in Init. The extra steps run only when it is enabled;
