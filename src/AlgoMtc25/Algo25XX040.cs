@@ -191,11 +191,8 @@ namespace AlgoMtc25 {
         public override string CollectDeviceInfo(){
             // The output is always {"BlockRetry":1,"DeviceData":{},"MemoryParam":{}}. Empty
             // anonymous objects serialize as {}.
-            var dd = new { };
-            var mp = new { };
-            var blockRetryJson = new { BlockRetry = 1, DeviceData = dd, MemoryParam = mp };
-            string blockRetryJsonString = JsonConvert.SerializeObject(blockRetryJson);
-            return blockRetryJsonString;
+            var deviceInfo = new { BlockRetry = 1, DeviceData = new { }, MemoryParam = new { } };
+            return JsonConvert.SerializeObject(deviceInfo);
         }
 
         /// <summary>
@@ -294,15 +291,13 @@ namespace AlgoMtc25 {
         public override bool Validate(ref Collection<DriverValidationError> errors) {
 
             // Only the pre- and post-region operation sets are validated here.
-            bool diagnostics = ValidateOperations(
+            return ValidateOperations(
                                    ref errors,
                                    this.PreRegionOperations,
                                    this.PreRegionOperationsSet2,
                                    this.PostRegionOperations,
                                    this.PostRegionOperationsSet2
                                    );
-
-            return (diagnostics);
             }
         }
     }

@@ -120,12 +120,8 @@ namespace AlgoMtc25
 
     public override string CollectDeviceInfo()
     {
-      var operationDescriptionAtts = new Info();
-      var operationDescriptions = new Info();
-
-      var serializeInfo = new ImageDescription<int, Info, Info>(1, operationDescriptionAtts, operationDescriptions);
-      string jsonResult = JsonConvert.SerializeObject(serializeInfo);
-      return jsonResult;
+      var deviceInfo = new ImageDescription<int, Info, Info>(1, new Info(), new Info());
+      return JsonConvert.SerializeObject(deviceInfo);
     }
 
     /// <summary>
@@ -203,8 +199,7 @@ namespace AlgoMtc25
 
     public override bool Validate(ref Collection<DriverValidationError> errors)
     {
-      var success = ValidateOperations(ref errors, PreRegionOperations, PreRegionOperationsSet2, PostRegionOperations, PostRegionOperationsSet2);
-      return success;
+      return ValidateOperations(ref errors, PreRegionOperations, PreRegionOperationsSet2, PostRegionOperations, PostRegionOperationsSet2);
     }
   }
 }
