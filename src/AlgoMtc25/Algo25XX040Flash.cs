@@ -13,7 +13,7 @@ namespace AlgoMtc25 {
                                              AlgoApi.IAlgoApi api, AlgoEvroliaBase.StdSpiAlgorithmSettings parameters, 
                                              AlgoApi.SQspiCommandParameters readCommand, 
                                              AlgoApi.SQspiCommandParameters writeCommand)
-            : base(name, numUserPages, parameters.PageSize, 0, (byte)0xFF, 0x100, false, 0, regionFeature) {
+            : base(name, numUserPages, parameters.PageSize, 0, parameters.BlankState, 0x100, false, 0, regionFeature) {
             // Operations are added in the order program, read, verify.
             this.Operations.Add(new FlashWriteOperation(api, parameters, writeCommand, name));
             this.Operations.Add(new FlashReadOperation(api, parameters, readCommand, name));
@@ -71,7 +71,7 @@ namespace AlgoMtc25 {
 
             // Determined experimentally - when there is a change from using lower 3-bytes of address field to also using MSB then set the flag - other solutions caused no flash content error in logs
             if (slice.SliceOffset * this._parms.PageSize >= 256) {
-                wcmd.Instruction |= (uint) 1 << 3; //set MSB of address field
+                wcmd.Instruction |= 1 << 3; //set MSB of address field
                 }
 
             // Argument order is pages, page size, then the start offset in slices. The start
@@ -167,7 +167,7 @@ namespace AlgoMtc25 {
 
             // Determined experimentally - when there is a change from using lower 3-bytes of address field to also using MSB then set the flag - other solutions caused no flash content error in logs
             if (slice.SliceOffset * this._parms.PageSize >= 256) {
-                vcmd.Instruction |= (uint) 1 << 3;   //set MSB of address field
+                vcmd.Instruction |= 1 << 3;   //set MSB of address field
                 }
             
             // SliceSize equals PageSize here, so the third and fourth arguments are the same
@@ -257,7 +257,7 @@ namespace AlgoMtc25 {
 
             // Determined experimentally - when there is a change from using lower 3-bytes of address field to also using MSB then set the flag - other solutions caused no flash content error in logs
             if ((dataSlice.SliceOffset * this._parms.PageSize) >= 256) {
-                rcmd.Instruction |= (uint) 1 << 3; //set MSB of address field
+                rcmd.Instruction |= 1 << 3; //set MSB of address field
                 }
 
             // The offset and counts are cast to uint. The transfer length is the slice count times

@@ -18,7 +18,7 @@ namespace AlgoEvroliaBase.StdOperations {
                               IAlgoApi api, StdSpiAlgorithmSettings parameters,
                               SQspiCommandParameters readCommand,
                               SQspiCommandParameters writeCommand)
-            : base(name, numUserPages, parameters.PageSize, 0, (byte)0xFF, 0x100, false, 0, regionFeature) {
+            : base(name, numUserPages, parameters.PageSize, 0, parameters.BlankState, 0x100, false, 0, regionFeature) {
             this.Operations.Add(new StdFlashWriteOperation(api, parameters, writeCommand, name));
             this.Operations.Add(new StdFlashReadOperation(api, parameters, readCommand, name));
             this.Operations.Add(new StdFlashVerifyOperation(api, parameters, readCommand, name));
