@@ -113,12 +113,12 @@ namespace AlgoMtc25 {
             AlgoApi.SQspiCommandParameters readCommand = new AlgoApi.SQspiCommandParameters(
                                                               "Normal Read", // the name of the command instantiation
                                                               3, // instruction field - defines the op-code for an opcode-driven instruction framework
-                                                              1, // address field width in bits
-                                                              1, // Bits per SEN cycle during address field
-                                                              1, // dummy field width in bits
-                                                              1, // Bits per SEN cycle during address field
-                                                              0, // data field width in bytes
-                                                              0 // Bits per SIO cycle during data field
+                                                              1, // command bits per clock
+                                                              1, // address bits per clock
+                                                              1, // data bits per clock
+                                                              1, // address byte count
+                                                              0, // dummy byte count
+                                                              0 // dummy clocks
                                                               );         
 
             // The program opcode is 2. The five extra trailing values are passed through to the
@@ -126,12 +126,12 @@ namespace AlgoMtc25 {
             AlgoApi.SQspiCommandParameters writeCommand = new AlgoApi.SQspiCommandParameters(
                                                               "Page Programming", // the name of the command instantiation
                                                               2, // instruction field - defines the op-code for an opcode-driven instruction framework
-                                                              1, // address field width in bits
-                                                              1, // Bits per SEN cycle during address field
-                                                              1, // dummy field width in bits
-                                                              1, // Bits per SEN cycle during address field
-                                                              0, // data field width in bytes
-                                                              0, // Bits per SIO cycle during data field
+                                                              1, // command bits per clock
+                                                              1, // address bits per clock
+                                                              1, // data bits per clock
+                                                              1, // address byte count
+                                                              0, // dummy byte count
+                                                              0, // dummy clocks
                                                               5,
                                                               6,
                                                               252,
